@@ -498,7 +498,7 @@ internal static class Module1
 		}
 		try
 		{
-			FileSystem.FileOpen(fileNumber, path, OpenMode.Output, OpenAccess.Default, OpenShare.Default, -1);
+			FileSystem.FileOpen(fileNumber, path, OpenMode.Binary, OpenAccess.Default, OpenShare.Default, -1);
 		}
 		catch (Exception ex)
 		{
@@ -534,8 +534,8 @@ internal static class Module1
 				int b = pixel.B;
 				ushort value = (ushort)(((r & 0xF8) << 8) + ((g & 0xFC) << 3) + ((b & 0xF8) >> 3));
 				// Writes each pixel high byte first, two bytes per pixel, with no header.
-				FileSystem.Print(fileNumber, Strings.Chr(value >> 8));
-				FileSystem.Print(fileNumber, Strings.Chr(value & 0xFF));
+				FileSystem.FilePut(fileNumber, (byte)(value >> 8));
+				FileSystem.FilePut(fileNumber, (byte)(value & 0xFF));
 			}
 		}
 		bitmap.Dispose();
