@@ -162,8 +162,8 @@ internal static class Module1
 		for (int i = 1; i <= lastIndex; i++)
 		{
 			// Only the first two characters of each option are compared, so "/color" also counts
-			// as /c; an argument shorter than two characters throws.
-			string option = args[i].ToLower().Substring(0, 2);
+			// as /c.
+			string option = Strings.Left(args[i].ToLower(), 2);
 			if (Operators.CompareString(option, "/c", TextCompare: false) == 0)
 			{
 				if (Operators.CompareString(Conversions.ToString(convertto), "N", TextCompare: false) == 0)
@@ -232,7 +232,7 @@ internal static class Module1
 			}
 			else
 			{
-				Console.WriteLine("WARNING: Unknown parameter " + args[i].Substring(0, 2));
+				Console.WriteLine("WARNING: Unknown parameter " + Strings.Left(args[i], 2));
 			}
 		}
 	}
@@ -353,9 +353,7 @@ internal static class Module1
 					// divisor at least 1 so images under 50 pixels do not divide by zero.
 					if (pixelIndex % Math.Max(1, (int)Math.Round((double)bitmap.Height * (double)bitmap.Width / 100.0)) == 0)
 					{
-						// pixelIndex * 100 is int arithmetic and overflows once an image passes
-						// about 21 million pixels.
-						int percent = (int)Math.Round((double)(pixelIndex * 100) / (double)(bitmap.Height * bitmap.Width));
+						int percent = (int)Math.Round((double)pixelIndex * 100.0 / (double)(bitmap.Height * bitmap.Width));
 						string percentText = Conversions.ToString(percent);
 						// Pads the percentage to three characters so it overwrites the previous
 						// value in place; CursorLeft = 0 returns to the start of the line.
@@ -515,7 +513,7 @@ internal static class Module1
 				int pixelIndex = height * bitmap.Width + width;
 				if (pixelIndex % Math.Max(1, (int)Math.Round((double)bitmap.Height * (double)bitmap.Width / 100.0)) == 0)
 				{
-					int percent = (int)Math.Round((double)(pixelIndex * 100) / (double)(bitmap.Height * bitmap.Width));
+					int percent = (int)Math.Round((double)pixelIndex * 100.0 / (double)(bitmap.Height * bitmap.Width));
 					string percentText = Conversions.ToString(percent);
 					if (percentText.Length == 1)
 					{
