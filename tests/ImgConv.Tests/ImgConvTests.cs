@@ -157,7 +157,7 @@ public class ImgConvTests : IDisposable
 	}
 
 	[Fact]
-	public void EveryFollowingWhiteWordIsChangedOnAvrOnly()
+	public void Every64thWhiteWordInARowIsChangedOnAvrOnly()
 	{
 		Draw("pic.png", 130, 1, Orange);
 		string output = Run("pic.png", "/c");
