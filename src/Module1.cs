@@ -64,7 +64,7 @@ internal static class Module1
 		if (filespec.Contains("*") | filespec.Contains("?"))
 		{
 			DirectoryInfo directoryInfo = new DirectoryInfo(filepath);
-			FileInfo[] files = directoryInfo.GetFiles(Path.GetFileName(filespec));
+			FileInfo[] files = directoryInfo.Exists ? directoryInfo.GetFiles(Path.GetFileName(filespec)) : new FileInfo[0];
 			foreach (FileInfo fileInfo in files)
 			{
 				list.Add(fileInfo.Name);
@@ -491,6 +491,7 @@ internal static class Module1
 				Console.WriteLine("     ");
 				Console.WriteLine("--> ERROR: Could not delete old file: " + path);
 				ProjectData.ClearProjectError();
+				bitmap.Dispose();
 				return;
 			}
 		}
@@ -504,6 +505,7 @@ internal static class Module1
 			Console.WriteLine("     ");
 			Console.WriteLine("--> ERROR: Could not create file: " + path);
 			ProjectData.ClearProjectError();
+			bitmap.Dispose();
 			return;
 		}
 		for (int height = 0; height < bitmap.Height; height++)

@@ -126,6 +126,7 @@ public class ImgConvTests : IDisposable
 		Assert.Equal(new[] { "0xFC08", "0xFFFF" }, Values("one.c"));
 		Assert.Equal(new[] { "0x001F" }, Values("two.c"));
 		Assert.False(File.Exists(Path.Combine(dir, "bad.c")));
+		Assert.Contains("No matching files found...", Run("nodir/*.png", "/c"));
 	}
 
 	[Fact]
