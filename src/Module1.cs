@@ -49,7 +49,7 @@ internal static class Module1
 			return;
 		}
 		filespec = args[0];
-		List<string> list = new List<string>();
+		List<string> filenames = new List<string>();
 		// A separator or drive letter in filespec means it carries its own directory; otherwise
 		// the name is resolved against the current directory.
 		if (filespec.Contains(Conversions.ToString(Path.DirectorySeparatorChar)) | filespec.Contains(Conversions.ToString(Path.VolumeSeparatorChar)))
@@ -67,12 +67,12 @@ internal static class Module1
 			FileInfo[] files = directoryInfo.Exists ? directoryInfo.GetFiles(Path.GetFileName(filespec)) : new FileInfo[0];
 			foreach (FileInfo fileInfo in files)
 			{
-				list.Add(fileInfo.Name);
+				filenames.Add(fileInfo.Name);
 			}
 		}
 		else if (File.Exists(filespec))
 		{
-			list.Add(Path.GetFileName(filespec));
+			filenames.Add(Path.GetFileName(filespec));
 		}
 		// Option checks come after the file lookup, so a bad filespec is only reported once /c or
 		// /r is valid.
@@ -103,7 +103,7 @@ internal static class Module1
 			break;
 		}
 
-		if (list.Count == 0)
+		if (filenames.Count == 0)
 		{
 			Console.WriteLine("No matching files found...");
 			return;
@@ -114,26 +114,17 @@ internal static class Module1
 		Console.WriteLine("Output directory : " + outputpath);
 		Console.WriteLine();
 		Console.WriteLine("Processing file(s):");
-		List<string>.Enumerator enumerator = list.GetEnumerator();
-		try
+		foreach (string filename in filenames)
 		{
-			while (enumerator.MoveNext())
+			// Any value other than C reaching here is R, since N and E returned above.
+			if (Operators.CompareString(Conversions.ToString(convertto), "C", TextCompare: false) == 0)
 			{
-				string current = enumerator.Current;
-				// Any value other than C reaching here is R, since N and E returned above.
-				if (Operators.CompareString(Conversions.ToString(convertto), "C", TextCompare: false) == 0)
-				{
-					convertToC(current);
-				}
-				else
-				{
-					convertToRaw(current);
-				}
+				convertToC(filename);
 			}
-		}
-		finally
-		{
-			enumerator.Dispose();
+			else
+			{
+				convertToRaw(filename);
+			}
 		}
 	}
 
@@ -158,8 +149,7 @@ internal static class Module1
 
 	public static void parseParameters(string[] args)
 	{
-		int lastIndex = args.Length - 1;
-		for (int i = 1; i <= lastIndex; i++)
+		for (int i = 1; i < args.Length; i++)
 		{
 			// Only the first two characters of each option are compared, so "/color" also counts
 			// as /c.
