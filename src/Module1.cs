@@ -228,13 +228,13 @@ internal static class Module1
 	}
 
 	/// <summary>
-	/// Left-pads the hex text with zeros to at least s digits; longer values are kept whole, e.g.
-	/// ToHex(0x12345, 4) gives 12345.
+	/// Left-pads the hex text with zeros to at least the given digits; longer values are kept
+	/// whole, e.g. ToHex(0x12345, 4) gives 12345.
 	/// </summary>
-	private static string ToHex(int i, int s = 2)
+	private static string ToHex(int value, int digits = 2)
 	{
-		string hex = Conversion.Hex(i);
-		while (hex.Length < s)
+		string hex = Conversion.Hex(value);
+		while (hex.Length < digits)
 		{
 			hex = "0" + hex;
 		}
@@ -244,8 +244,8 @@ internal static class Module1
 	public static void convertToC(string filename)
 	{
 		bool failed = false;
-		int height;
-		int width;
+		int y;
+		int x;
 		Bitmap bitmap;
 		int pixelIndex;
 		string path = outputpath + Conversions.ToString(Path.DirectorySeparatorChar) + Path.GetFileNameWithoutExtension(filename) + ".c";
@@ -328,11 +328,11 @@ internal static class Module1
 			}
 			int column = 0;
 			output = "";
-			for (height = 0; height < bitmap.Height; height++)
+			for (y = 0; y < bitmap.Height; y++)
 			{
-				for (width = 0; width < bitmap.Width; width++)
+				for (x = 0; x < bitmap.Width; x++)
 				{
-					pixelIndex = height * bitmap.Width + width;
+					pixelIndex = y * bitmap.Width + x;
 					// Once a write fails, the inner loop stops, but the outer loop keeps running
 					// rows and breaks at the first pixel of each.
 					if (failed)
@@ -358,7 +358,7 @@ internal static class Module1
 						Console.Write(percentText + "%");
 						Console.CursorLeft = 0;
 					}
-					Color pixel = bitmap.GetPixel(width, height);
+					Color pixel = bitmap.GetPixel(x, y);
 					int r = pixel.R;
 					int g = pixel.G;
 					int b = pixel.B;
@@ -498,11 +498,11 @@ internal static class Module1
 			bitmap.Dispose();
 			return;
 		}
-		for (int height = 0; height < bitmap.Height; height++)
+		for (int y = 0; y < bitmap.Height; y++)
 		{
-			for (int width = 0; width < bitmap.Width; width++)
+			for (int x = 0; x < bitmap.Width; x++)
 			{
-				int pixelIndex = height * bitmap.Width + width;
+				int pixelIndex = y * bitmap.Width + x;
 				if (pixelIndex % Math.Max(1, (int)Math.Round((double)bitmap.Height * (double)bitmap.Width / 100.0)) == 0)
 				{
 					int percent = (int)Math.Round((double)pixelIndex * 100.0 / (double)(bitmap.Height * bitmap.Width));
@@ -518,7 +518,7 @@ internal static class Module1
 					Console.Write(percentText + "%");
 					Console.CursorLeft = 0;
 				}
-				Color pixel = bitmap.GetPixel(width, height);
+				Color pixel = bitmap.GetPixel(x, y);
 				int r = pixel.R;
 				int g = pixel.G;
 				int b = pixel.B;
