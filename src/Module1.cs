@@ -341,9 +341,9 @@ internal static class Module1
 					}
 					// Progress updates about every hundredth of the pixels; Math.Max keeps the
 					// divisor at least 1 so images under 50 pixels do not divide by zero.
-					if (pixelIndex % Math.Max(1, (int)Math.Round((double)bitmap.Height * (double)bitmap.Width / 100.0)) == 0)
+					if (pixelIndex % Math.Max(1, (int)Math.Round((double)bitmap.Height * bitmap.Width / 100.0)) == 0)
 					{
-						int percent = (int)Math.Round((double)pixelIndex * 100.0 / (double)(bitmap.Height * bitmap.Width));
+						int percent = (int)Math.Round(pixelIndex * 100.0 / (bitmap.Height * bitmap.Width));
 						string percentText = Conversions.ToString(percent);
 						// Pads the percentage to three characters so it overwrites the previous
 						// value in place; CursorLeft = 0 returns to the start of the line.
@@ -503,9 +503,9 @@ internal static class Module1
 			for (int x = 0; x < bitmap.Width; x++)
 			{
 				int pixelIndex = y * bitmap.Width + x;
-				if (pixelIndex % Math.Max(1, (int)Math.Round((double)bitmap.Height * (double)bitmap.Width / 100.0)) == 0)
+				if (pixelIndex % Math.Max(1, (int)Math.Round((double)bitmap.Height * bitmap.Width / 100.0)) == 0)
 				{
-					int percent = (int)Math.Round((double)pixelIndex * 100.0 / (double)(bitmap.Height * bitmap.Width));
+					int percent = (int)Math.Round(pixelIndex * 100.0 / (bitmap.Height * bitmap.Width));
 					string percentText = Conversions.ToString(percent);
 					if (percentText.Length == 1)
 					{
