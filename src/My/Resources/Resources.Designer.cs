@@ -13,9 +13,9 @@ namespace ImgConv.My.Resources;
 [StandardModule]
 internal sealed class Resources
 {
-	private static global::System.Resources.ResourceManager? resourceMan;
+	private static global::System.Resources.ResourceManager resourceMan;
 
-	private static global::System.Globalization.CultureInfo? resourceCulture;
+	private static global::System.Globalization.CultureInfo resourceCulture;
 
 	/// <summary>
 	///   Gibt die zwischengespeicherte ResourceManager-Instanz zurück, die von dieser Klasse verwendet wird.
